@@ -67,8 +67,7 @@ namespace CreatureManager
 
         public Creature(string assetBundleFileName, string prefabName, string folderName = "assets")
         {
-            Prefab = PrefabManager.RegisterAssetBundle(assetBundleFileName, folderName).LoadAsset<GameObject>(prefabName)
-                ?? throw new KeyNotFoundException($"No prefab {prefabName} in asset bundle {assetBundleFileName}");
+            Prefab = PrefabManager.LoadPrefab(assetBundleFileName, prefabName, folderName);
             creaturePrefabs.Add(Prefab);
         }
 

@@ -42,10 +42,13 @@ namespace ItemManager
             return bundle;
         }
 
+        internal static GameObject LoadPrefab(string assetBundleFileName, string prefabName, string folderName) =>
+            RegisterAssetBundle(assetBundleFileName, folderName).LoadAsset<GameObject>(prefabName)
+            ?? throw new KeyNotFoundException($"No prefab {prefabName} in asset bundle {assetBundleFileName}");
+
         public static GameObject RegisterPrefab(string assetBundleFileName, string prefabName, string folderName = "assets")
         {
-            GameObject prefab = RegisterAssetBundle(assetBundleFileName, folderName).LoadAsset<GameObject>(prefabName)
-                ?? throw new KeyNotFoundException($"No prefab {prefabName} in asset bundle {assetBundleFileName}");
+            GameObject prefab = LoadPrefab(assetBundleFileName, prefabName, folderName);
             prefabs.Add(prefab);
             return prefab;
         }
