@@ -24,6 +24,9 @@ namespace OdinBear
         internal static Creature raeBear;
         internal static Creature raeBearPolar;
         internal static Creature raeBearBlack;
+        internal static Creature raeBearCub;
+        internal static Creature raeBearBlackCub;
+        internal static Creature raeBearPolarCub;
 
         #region ConfigSetup
 
@@ -497,7 +500,7 @@ namespace OdinBear
             raeBear.Drops["TrophyMidgardBear"].DropChance = 20;
             // These values are read once, when the prefab is set up. Later changes to the config,
             // including values synced from the server after joining, do not reach the prefab
-            // through these lines; ApplyBearStats sets them again in Start.
+            // through these lines; ApplyBearStats sets them again in Start and on each change.
             raeBear.Prefab.GetComponent<Humanoid>().m_runSpeed = BearRunningSpeed.Value;
             raeBear.Prefab.GetComponent<Humanoid>().m_health = BearHealth.Value;
             // Passing true finds the Sadle component even when its child object is inactive on the
@@ -594,7 +597,7 @@ namespace OdinBear
             // The cub's biome is None, so natural world spawning never places it. It is only
             // registered as a creature, with stats and drops; CanSpawn and SpawnChance do not make
             // it appear in the open world.
-            Creature raeBearCub = new("odinbear", "MidgardBear_cub", "assets")
+            raeBearCub = new("odinbear", "MidgardBear_cub", "assets")
             {
                 //Loot Stuff
                 Biome = Heightmap.Biome.None,
@@ -614,7 +617,7 @@ namespace OdinBear
             // after 20 minutes.
             raeBearCub.Prefab.GetComponent<Growup>().m_growTime = BearCubGrowupTime.Value;
 
-            Creature raeBearBlackCub = new("odinbear", "MidgardBear_black_cub", "assets")
+            raeBearBlackCub = new("odinbear", "MidgardBear_black_cub", "assets")
             {
                 //Loot Stuff
                 Biome = Heightmap.Biome.None,
@@ -632,7 +635,7 @@ namespace OdinBear
             raeBearBlackCub.Prefab.GetComponent<Humanoid>().m_health = BlackBearCubHealth.Value;
             raeBearBlackCub.Prefab.GetComponent<Growup>().m_growTime = BlackBearCubGrowupTime.Value;
 
-            Creature raeBearPolarCub = new("odinbear", "MidgardBear_polar_cub", "assets")
+            raeBearPolarCub = new("odinbear", "MidgardBear_polar_cub", "assets")
             {
                 //Loot Stuff
                 Biome = Heightmap.Biome.None,
@@ -661,17 +664,18 @@ namespace OdinBear
 
         /// <summary>
         /// Start runs after every plugin's Awake, by which time the config has finished binding. It
-        /// writes the current config values onto the prefabs a second time.
+        /// writes the current config values onto the prefabs a second time, and again whenever a
+        /// setting changes, as when a server's synced values arrive.
         /// </summary>
         private void Start()
         {
             ApplyBearStats();
+            Config.SettingChanged += (_, _) => ApplyBearStats();
         }
 
         /// <summary>
         /// Repeats the stat assignment from Awake so the prefabs carry the current values. It
-        /// changes only the prefabs; creatures already spawned keep their old stats. Cubs are not
-        /// handled here.
+        /// changes only the prefabs; creatures already spawned keep their old stats.
         /// </summary>
         private void ApplyBearStats()
         {
@@ -712,6 +716,25 @@ namespace OdinBear
                 blackBearSadle.m_maxStamina = BlackBearStamina.Value;
                 blackBearSadle.m_staminaRegen = BlackBearStaminaRegen.Value;
                 blackBearSadle.m_staminaRegenHungry = BlackBearStaminaRegenHungry.Value;
+            }
+
+            // Apply Cub Stats
+            if (raeBearCub?.Prefab != null)
+            {
+                raeBearCub.Prefab.GetComponent<Humanoid>().m_health = BearCubHealth.Value;
+                raeBearCub.Prefab.GetComponent<Growup>().m_growTime = BearCubGrowupTime.Value;
+            }
+
+            if (raeBearBlackCub?.Prefab != null)
+            {
+                raeBearBlackCub.Prefab.GetComponent<Humanoid>().m_health = BlackBearCubHealth.Value;
+                raeBearBlackCub.Prefab.GetComponent<Growup>().m_growTime = BlackBearCubGrowupTime.Value;
+            }
+
+            if (raeBearPolarCub?.Prefab != null)
+            {
+                raeBearPolarCub.Prefab.GetComponent<Humanoid>().m_health = PolarBearCubHealth.Value;
+                raeBearPolarCub.Prefab.GetComponent<Growup>().m_growTime = PolarBearCubGrowupTime.Value;
             }
         }
 

@@ -53,10 +53,18 @@ namespace BepInEx.Configuration
         public abstract object BoxedValue { get; }
     }
 
-    public class ConfigEntry<T>(string section, string key, T value, ConfigDescription description)
+    // Setting a value, as a user or a server's synced settings do, tells the entry's file.
+    public class ConfigEntry<T>(ConfigFile configFile, string section, string key, T defaultValue, ConfigDescription description)
         : ConfigEntryBase(section, key, description)
     {
-        public T Value { get; set; } = value;
+        private T value = defaultValue;
+
+        public T Value
+        {
+            get => this.value;
+            set { this.value = value; configFile.OnSettingChanged(this); }
+        }
+
         public override object BoxedValue => Value;
     }
 
@@ -80,13 +88,17 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
 
+        public event EventHandler SettingChanged;
+
+        internal void OnSettingChanged(ConfigEntryBase entry) => SettingChanged?.Invoke(entry, EventArgs.Empty);
+
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
             if (entries.TryGetValue((section, key), out var bound)) return (ConfigEntry<T>)bound;
             T value = fileValues.TryGetValue((section, key), out string text)
                 ? (T)(typeof(T).IsEnum ? Enum.Parse(typeof(T), text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture))
                 : defaultValue;
-            var entry = new ConfigEntry<T>(section, key, value, configDescription);
+            var entry = new ConfigEntry<T>(this, section, key, value, configDescription);
             entries[(section, key)] = entry;
             Save();
             return entry;

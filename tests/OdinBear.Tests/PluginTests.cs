@@ -75,6 +75,14 @@ namespace OdinBear.Tests
             Assert.Equal(900, Prefab("MidgardBear_Polar").GetComponent<Humanoid>().m_health);
             Assert.Equal(600, Prefab("MidgardBear_black_cub").GetComponent<Growup>().m_growTime);
 
+            // A value that changes while the game runs, as a locked server's does on joining, reaches the prefab too.
+            Plugin.PolarBearHealth.Value = 1000;
+            Plugin.BlackBearCubGrowupTime.Value = 300;
+            Assert.Equal(1000, Prefab("MidgardBear_Polar").GetComponent<Humanoid>().m_health);
+            Assert.Equal(300, Prefab("MidgardBear_black_cub").GetComponent<Growup>().m_growTime);
+            Plugin.PolarBearHealth.Value = 900;
+            Plugin.BlackBearCubGrowupTime.Value = 600;
+
             var configSync = (ConfigSync)typeof(Plugin).GetField("configSync", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Assert.Equal(22, configSync.Entries.Count(entry => entry.SynchronizedConfig));
             Assert.Equal("Lock Configuration", configSync.LockingConfig.Key);
