@@ -243,56 +243,56 @@ namespace OdinBear
             RegisterPrefab("odinbear", "MidgardBear_Rag_Black", "assets");
 
             // Register Attacks for config
-            Item MidgardBearAttack = new("odinbear", "OdinBear_Attack_Bite", "assets")
+            Item MidgardBearAttackBite = new("odinbear", "OdinBear_Attack_Bite", "assets")
             {
                 Configurable = Configurability.Stats
             };
 
-            Item MidgardBearAttack1 = new("odinbear", "OdinBear_Attack_ClawL", "assets")
+            Item MidgardBearAttackClawL = new("odinbear", "OdinBear_Attack_ClawL", "assets")
             {
                 Configurable = Configurability.Stats
             };
 
-            Item MidgardBearAttack2 = new("odinbear", "OdinBear_Attack_ClawR", "assets")
+            Item MidgardBearAttackClawR = new("odinbear", "OdinBear_Attack_ClawR", "assets")
             {
                 Configurable = Configurability.Stats
             };
 
-            Item MidgardBearAttack3 = new("odinbear", "OdinBear_Attack_Bite_Polar", "assets")
+            Item MidgardBearAttackBitePolar = new("odinbear", "OdinBear_Attack_Bite_Polar", "assets")
             {
                 Configurable = Configurability.Stats
             };
 
-            Item MidgardBearAttack4 = new("odinbear", "OdinBear_Attack_ClawL_White", "assets")
+            Item MidgardBearAttackClawLWhite = new("odinbear", "OdinBear_Attack_ClawL_White", "assets")
             {
                 Configurable = Configurability.Stats
             };
 
-            Item MidgardBearAttack5 = new("odinbear", "OdinBear_Attack_ClawR_White", "assets")
+            Item MidgardBearAttackClawRWhite = new("odinbear", "OdinBear_Attack_ClawR_White", "assets")
             {
                 Configurable = Configurability.Stats
             };
             
-            Item MidgardBearAttack6 = new("odinbear", "OdinBear_Attack_Bite_Black", "assets")
+            Item MidgardBearAttackBiteBlack = new("odinbear", "OdinBear_Attack_Bite_Black", "assets")
             {
                 Configurable = Configurability.Stats
             };
 
-            Item MidgardBearAttack7 = new("odinbear", "OdinBear_Attack_ClawL_Black", "assets")
+            Item MidgardBearAttackClawLBlack = new("odinbear", "OdinBear_Attack_ClawL_Black", "assets")
             {
                 Configurable = Configurability.Stats
             };
 
-            Item MidgardBearAttack8 = new("odinbear", "OdinBear_Attack_ClawR_Black", "assets")
+            Item MidgardBearAttackClawRBlack = new("odinbear", "OdinBear_Attack_ClawR_Black", "assets")
             {
                 Configurable = Configurability.Stats
             };
 
             // Register Items
-            Item MidgardBearBridle = new("odinbear", "SaddleMidgardBear", "assets");
-            MidgardBearBridle.Crafting.Add(CraftingTable.Workbench, 1);
-            MidgardBearBridle.RequiredItems.Add("LeatherScraps", 10);
-            MidgardBearBridle.RequiredItems.Add("Bronze", 8);
+            Item MidgardBearSaddle = new("odinbear", "SaddleMidgardBear", "assets");
+            MidgardBearSaddle.Crafting.Add(CraftingTable.Workbench, 1);
+            MidgardBearSaddle.RequiredItems.Add("LeatherScraps", 10);
+            MidgardBearSaddle.RequiredItems.Add("Bronze", 8);
 
             Item OdinBearFur = new("odinbear", "OdinBearFur", "assets");
 
