@@ -9,7 +9,6 @@ using UnityEngine;
 using BepInEx.Configuration;
 using BepInEx.Bootstrap;
 using ServerSync;
-using OdinBear;
 
 namespace OdinBear
 {
@@ -657,9 +656,7 @@ namespace OdinBear
             // Harmony patches are applied last, after all items exist. The CookingStation patch
             // looks up the bear meat prefabs by name in ObjectDB, so those names must stay
             // registered.
-            Assembly assembly = Assembly.GetExecutingAssembly();
-            Harmony harmony = new(ModGUID);
-            harmony.PatchAll(assembly);
+            new Harmony(ModGUID).PatchAll(Assembly.GetExecutingAssembly());
         }
 
         /// <summary>
@@ -758,16 +755,14 @@ namespace OdinBear
                     return;
                 }
 
-                CookingStation cookingStation = __instance;
-
-                if (cookingStation.m_conversion == null)
+                if (__instance.m_conversion == null)
                 {
                     // Initialize m_conversion as an empty list if it is null
-                    cookingStation.m_conversion = new List<CookingStation.ItemConversion>();
+                    __instance.m_conversion = new List<CookingStation.ItemConversion>();
                 }
 
                 // Add the custom conversion
-                AddCustomConversion(cookingStation);
+                AddCustomConversion(__instance);
             }
 
             private static void AddCustomConversion(CookingStation station)
