@@ -54,10 +54,10 @@ namespace BepInEx.Configuration
     }
 
     // Setting a value, as a user or a server's synced settings do, tells the entry's file.
-    public class ConfigEntry<T>(ConfigFile configFile, string section, string key, T defaultValue, ConfigDescription description)
+    public class ConfigEntry<T>(ConfigFile configFile, string section, string key, T initialValue, ConfigDescription description)
         : ConfigEntryBase(section, key, description)
     {
-        private T value = defaultValue;
+        private T value = initialValue;
 
         public T Value
         {
